@@ -3,16 +3,6 @@ using System;
 namespace Milavik.Collecteur
 {
     /// <summary>
-    /// type de l'exception
-    /// </summary>
-    public enum XMLDATAEXCEPTIONTYPE
-    {
-        BALISE_NOTFOUND,
-        ATTRIBUTE_NOTFOUND,
-        LOAD_ERROR,
-    }
-
-    /// <summary>
     /// Classe d'exception pour les problèmes de lecture de fichier
     /// </summary>
     public class XmlDataToolsException : Exception
