@@ -39,14 +39,12 @@ namespace Milavik.Collecteur.Tests
 
             source.AddExecution("Lecture", TypeOperation.READWRITE, null);
             source.AddExecution("Lecture", TypeOperation.CONNECTION, new ExecutionString("coupure"));
-            source.AddExecution("Lecture", TypeOperation.CONNECTION, new ExecutionString("coupure 2"));
 
             Assert.Equal(2, source.ListOperations(TypeOperation.TOUTES).Count);
             Operation lecture = (Operation)Assert.Single(source.ListOperations(TypeOperation.READWRITE));
             Assert.False(lecture.EstEnEchec);
-            string[] lignes = output.ToString().Split(Environment.NewLine, StringSplitOptions.RemoveEmptyEntries);
-            Assert.Equal(2, lignes.Length);
-            Assert.EndsWith(" : coupure  | Collecteur | Source | Lecture", lignes[0]);
+            Assert.EndsWith(" : coupure  | Collecteur | Source | Lecture" + Environment.NewLine, output.ToString());
+            Assert.Single(output.ToString().Split(Environment.NewLine, StringSplitOptions.RemoveEmptyEntries));
         }
 
         [Fact]

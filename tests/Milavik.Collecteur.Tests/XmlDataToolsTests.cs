@@ -49,7 +49,8 @@ namespace Milavik.Collecteur.Tests
         public void LectureDeValeurs_ErreursEcritesEtValeurParDefaut()
         {
             string fichier = Ecrire("Config.xml", "<Config><Noeud Vide=\"\"/></Config>");
-            XmlNode noeud = LireNoeud(fichier);
+            XmlDataTools.LoadFile(fichier, out XmlDocument config, null);
+            XmlNode noeud = config.SelectSingleNode("//Noeud");
 
             StringWriter erreurs = new StringWriter();
             Assert.False(XmlDataTools.LoadFile(m_Dossier + "Absent.xml", out XmlDocument doc, erreurs));
@@ -73,12 +74,6 @@ namespace Milavik.Collecteur.Tests
             erreurs = new StringWriter();
             Assert.Equal(0, XmlDataTools.ReadAttributeValue<int>(fichier, "//Noeud", "Vide", erreurs));
             Assert.StartsWith("LoadAttr - //Noeud - Vide - ", erreurs.ToString());
-        }
-
-        private static XmlNode LireNoeud(string fichier)
-        {
-            XmlDataTools.LoadFile(fichier, out XmlDocument doc, null);
-            return doc.SelectSingleNode("//Noeud");
         }
 
         [Fact]
