@@ -124,7 +124,8 @@ namespace Milavik.Collecteur
 
             // permet de ne pas empêcher le reste des opérations d'écriture à cause du writeLine blocant
             if (!String.IsNullOrEmpty(outputStr))
-                Output.WriteLine(outputStr);
+                lock (Output)
+                    Output.WriteLine(outputStr);
         }
 
         /// <summary>
@@ -138,14 +139,18 @@ namespace Milavik.Collecteur
             if (opToAdd.EstEnEchec == !aRéussi)
                 return;
 
-            // initialisation de la liste pour stocker les operations en echec
-            if (m_listSynthese == null)
-                m_listSynthese = new List<Operation>();
+            // la liste est celle de la racine : verrou de la racine, comme pour ses lectures
+            lock (this)
+            {
+                // initialisation de la liste pour stocker les operations en echec
+                if (m_listSynthese == null)
+                    m_listSynthese = new List<Operation>();
 
-            if (aRéussi)
-                m_listSynthese.Remove(opToAdd);
-            else
-                m_listSynthese.Add(opToAdd);
+                if (aRéussi)
+                    m_listSynthese.Remove(opToAdd);
+                else
+                    m_listSynthese.Add(opToAdd);
+            }
         }
 
         /// <summary>
@@ -176,9 +181,7 @@ namespace Milavik.Collecteur
             if (GetRoot() != this)
                 return GetRoot().EnEchecGeneral(flags);
 
-            // Locks the root, which is the same lock that AddExecution takes on its own node only
-            // when that node is the root. Child nodes update the root list while holding their own
-            // lock instead.
+            // Locks the root, which is the same lock that UpdateSynthese takes to change the root list.
             lock (this)
             {
                 if (m_listSynthese == null)

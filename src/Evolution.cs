@@ -72,14 +72,20 @@ namespace Milavik.Collecteur
         {
             Evolution EvoCompare = obj as Evolution;
 
-            // An instance whose value is null never equals anything, including itself. GetHashCode
-            // is not overridden, so hash-based collections do not follow this equality.
+            // An instance whose value is null equals only itself.
+            if (Object.ReferenceEquals(EvoCompare, this))
+                return true;
             if ( (EvoCompare == null) || (EvoCompare._Value == null) )
                 return false;
 
             return (EvoCompare._Date.Equals(this._Date) 
                 && EvoCompare._Value.Equals(this._Value) 
                 && EvoCompare._Quality.Equals(this._Quality));
+        }
+
+        public override int GetHashCode()
+        {
+            return _Date.GetHashCode() ^ _Quality;
         }
     }
 }

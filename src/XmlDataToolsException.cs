@@ -41,8 +41,8 @@ namespace Milavik.Collecteur
         private void Init(string fileName, string message, XMLDATAEXCEPTIONTYPE type)
         {
             _FileName = fileName;
-            // Any other type leaves _Message null, so Message returns null for ATTRIBUTE_NOTFOUND
-            // built through the three-argument constructor.
+            // Any other type, such as ATTRIBUTE_NOTFOUND built through the three-argument
+            // constructor, keeps the given message as it is.
             switch (type)
             {
                 case XMLDATAEXCEPTIONTYPE.LOAD_ERROR:
@@ -50,6 +50,9 @@ namespace Milavik.Collecteur
                     break;
                 case XMLDATAEXCEPTIONTYPE.BALISE_NOTFOUND:
                     _Message = "Le noeud :" + message + " n'a pas été trouvée dans le fichier : " + _FileName + ".\n"; 
+                    break;
+                default:
+                    _Message = message;
                     break;
             }
         }

@@ -78,6 +78,9 @@ namespace Win32Application
 		[DllImport("Kernel32.dll")]
 		public static extern Int32 OpenProcess(Int32 dwDesiredAccessas,bool bInheritHandle,Int32 dwProcId);
 
+		[DllImport("Kernel32.dll")]
+		public static extern bool CloseHandle(Int32 hObject);
+
 		/// <summary>
 		/// Returns the id of the first process whose main module file name matches strProcess,
 		/// ignoring case, or 0 if none matches.
@@ -121,7 +124,7 @@ namespace Win32Application
 					if (EnumProcessModules(iPHandle, int32_lpidProcess, 1000, ref int32_cbNeeded) )  
 					{
 						Encoding enc;
-						enc=Encoding.UTF7;
+						enc=Encoding.Latin1;
 
 						int MAX_MODULE_PATH=MAX_PATH;
 						byte [] bModuleInformation = new byte [MAX_MODULE_PATH];
@@ -135,9 +138,11 @@ namespace Win32Application
 						// path is compared.
 						if(string.Compare(strModuleInformation,strModuleInformation.LastIndexOf('\\')+1,strProcess,0,strProcess.Length,true) ==0)
 						{	
+							CloseHandle(iPHandle);
 							return lpidProcess_i;
 						}
 					}
+					CloseHandle(iPHandle);
 				}
 			}
 			return 0;
@@ -177,7 +182,7 @@ namespace Win32Application
 				if(PID == _ProcessId)
 				{
 					Encoding enc;
-					enc=Encoding.UTF7;
+					enc=Encoding.Latin1;
 
 					int MAX_CLASS_NAME=255;
 	

@@ -188,3 +188,8 @@ int BringWindowToTop(int32_t hWnd)
 	print_request("BringWindowToTop", hWnd, "");
 	return 1;
 }
+
+int CloseHandle(int32_t hObject)
+{
+	return hObject != 0; /* a process handle is its pid: nothing is held open */
+}

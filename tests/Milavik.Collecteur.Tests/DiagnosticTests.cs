@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Threading.Tasks;
 using Milavik.Collecteur;
 using Xunit;
 
@@ -87,6 +88,27 @@ namespace Milavik.Collecteur.Tests
         }
 
         [Fact]
+        public void AddExecution_DeuxNoeudsEnParallele_SyntheseEtOutputDeLaRacineIntacts()
+        {
+            StringWriter output = new StringWriter();
+            Diagnostic racine = Arbre(out Diagnostic source, output);
+            Diagnostic autre = new Diagnostic("Autre", null);
+            racine.AddChild(autre);
+
+            Task.WaitAll(Array.ConvertAll(new[] { source, autre }, noeud => Task.Factory.StartNew(() =>
+            {
+                for (int i = 0; i < 20000; i++)
+                {
+                    noeud.AddExecution("Op" + i, TypeOperation.READWRITE, new ExecutionString("ko"));
+                    noeud.AddExecution("Op" + i, TypeOperation.READWRITE, null);
+                }
+            }, TaskCreationOptions.LongRunning)));
+
+            Assert.False(racine.EnEchecGeneral(TypeOperation.TOUTES));
+            Assert.Equal(40000, output.ToString().Split(Environment.NewLine, StringSplitOptions.RemoveEmptyEntries).Length);
+        }
+
+        [Fact]
         public void GetExecutionCauseEchec_EchecPrecedentPuisLePlusAncien()
         {
             Diagnostic diag = new Diagnostic("Source", null);
@@ -123,6 +145,8 @@ namespace Milavik.Collecteur.Tests
             Assert.Equal(2, ok.History.Count);
             Assert.False(ok.EstEnEchec);
             Assert.Equal(2, meme.History.Count);
+            diag.AddExecution("Meme", TypeOperation.READWRITE, null);
+            Assert.False(meme.EstEnEchec);
             Assert.Equal(10, suite.History.Count);
             Assert.Equal("e2", suite.History[0].GetMessageErreur());
             Assert.Equal("e11", suite.LastExecution.GetMessageErreur());

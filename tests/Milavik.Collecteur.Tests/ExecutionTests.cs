@@ -53,7 +53,7 @@ namespace Milavik.Collecteur.Tests
             Assert.True(valeur.Equals(new Evolution(date, 12, 0xC0)));
             Assert.False(valeur.Equals(new Evolution(date, 12, 0x40)));
             Evolution vide = new Evolution(date, null, 0);
-            Assert.False(vide.Equals(vide));
+            Assert.True(vide.Equals(vide));
             Assert.StartsWith("Valeur=12  Date=", valeur.ToString());
             Assert.EndsWith("Qualité=192", valeur.ToString());
             Assert.StartsWith("Valeur=null", vide.ToString());
