@@ -131,8 +131,8 @@ namespace Milavik.Collecteur
         /// <summary>
         /// Utilisé pour maitenir une liste des operations en echec remontant du plus haut niveau.
         /// </summary>
-        /// <param _variableName="opToAdd"></param>
-        /// <param _variableName="aRéussi"></param>
+        /// <param name="opToAdd"></param>
+        /// <param name="aRéussi"></param>
         private void UpdateSynthese(Operation opToAdd, bool aRéussi)
         {
             // l'operation en question est identique a la variable _listSynthese, rien a faire 
@@ -156,7 +156,7 @@ namespace Milavik.Collecteur
         /// <summary>
         /// Vérifie si il y a des opérations en échec this
         /// </summary>
-        /// <param _variableName="flags">filtre pour récupérer les opérations en échec</param>
+        /// <param name="flags">filtre pour récupérer les opérations en échec</param>
         /// <returns></returns>
         public bool EnEchec(TypeOperation flags)
         {
@@ -172,7 +172,7 @@ namespace Milavik.Collecteur
         /// valider le besoin d'appeler EnEchecRec 
         /// (liste à plat des ops en echec)
         /// </summary>
-        /// <param _variableName="flags"></param>
+        /// <param name="flags"></param>
         /// <returns></returns>
         public bool EnEchecGeneral(TypeOperation flags)
         {

@@ -50,7 +50,7 @@ namespace Milavik.Collecteur
         /// <summary>
         /// Compare deux résultats pour déterminer s'il sont identiques, utile côté IHMP
         /// </summary>
-        /// <param _variableName="_resCompare">Résultat à comparer</param>
+        /// <param name="_exeToCompare">Résultat à comparer</param>
         /// <returns>True s'il sont retourné en erreur et que les messages d'erreurs sont identiques. Retourne false dans les autres cas</returns>
         public bool SameAs(Execution _exeToCompare)
         {

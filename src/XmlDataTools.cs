@@ -39,7 +39,7 @@ namespace Milavik.Collecteur
         /// ce qui va a l'encontre de l'unicité d'une clef, mais permet d'utiliser les mêmes
         /// attributs dans le cas de source différente. Cette méthode va retirer le "<<Source>>" 
         /// </summary>
-        /// <param _variableName="name">La chaine a examiner</param>
+        /// <param name="name">La chaine a examiner</param>
         /// <returns>La chaine amputée du "<<Source>>"</returns>
         public static string ExtractItemName(string name)
         {
@@ -55,7 +55,7 @@ namespace Milavik.Collecteur
         /// <summary>
         /// localise le (XmlData|Specific)Data
         /// </summary>
-        /// <param _variableName="path"></param>
+        /// <param name="path"></param>
         public static void LocatePath(ref string path)
         {
             if (path == null) return;
@@ -97,7 +97,7 @@ namespace Milavik.Collecteur
         /// <summary>
         /// Recherche le fichier multilingue en partant du chemin indiqué
         /// </summary>
-        /// <param _variableName="_filePath">file path. Can't be null.</param>
+        /// <param name="_filePath">file path. Can't be null.</param>
         /// <returns>null if file could'nt be found</returns>
         public static string FindLocalFile(string _filePath)
         {
@@ -121,8 +121,8 @@ namespace Milavik.Collecteur
         /// <summary>
         /// Recherche le fichier multilingue en partant du chemin indiqué
         /// </summary>
-        /// <param _variableName="_filePath">File path. Can't be null</param>
-        /// <param _variableName="_culture">Culture to use</param>
+        /// <param name="_filePath">File path. Can't be null</param>
+        /// <param name="_culture">Culture to use</param>
         /// <returns>null if file could'nt be found</returns>
         private static string FindLocalFile(string _filePath, string _culture)
         {
@@ -162,8 +162,8 @@ namespace Milavik.Collecteur
         /// <summary>
         /// Lit la valeur d'un string table dans un fichier
         /// </summary>
-        /// <param _variableName="_filePath"></param>
-        /// <param _variableName="_entryTable"></param>
+        /// <param name="_filePath"></param>
+        /// <param name="_entryTable"></param>
         /// <returns></returns>
         public static string ReadStringTableValue(string _filePath, string _entryTable)
         {
@@ -197,8 +197,8 @@ namespace Milavik.Collecteur
         /// <summary>
         /// Charge le fichier Xml en mémoire
         /// </summary>
-        /// <param _variableName="fileName">Le nom du fichier</param>
-        /// <param _variableName="doc">la référence du fichier chargé en xml</param>
+        /// <param name="fileName">Le nom du fichier</param>
+        /// <param name="doc">la référence du fichier chargé en xml</param>
         /// <returns>true en cas de succes, false sinon</returns>
         /// <exception cref="XmlDataToolsException"></exception>
         /// <exception cref="ArgumentNullException"></exception>
@@ -242,8 +242,8 @@ namespace Milavik.Collecteur
         /// <summary>
         /// Renvoie le texte d'un noeud dans un fichier Xml
         /// </summary>
-        /// <param _variableName="fileName">Le nom du fichier dans lequel ce trouve la balise</param>
-        /// <param _variableName="xPath">Le chemin XPath de la balise</param>
+        /// <param name="fileName">Le nom du fichier dans lequel ce trouve la balise</param>
+        /// <param name="xPath">Le chemin XPath de la balise</param>
         /// <returns>le contenu textuel de la balise</returns>
         /// <exception cref="XmlDataToolsException"></exception>
         public static T ReadNodeTextValue<T>(string fileName, string xPath, System.IO.StringWriter strWr) 
@@ -288,8 +288,8 @@ namespace Milavik.Collecteur
         /// <summary>
         /// read the value of a node 
         /// </summary>
-        /// <param _variableName="nodeXml"></param>
-        /// <param _variableName="xPath"></param>
+        /// <param name="nodeXml"></param>
+        /// <param name="xPath"></param>
         /// <returns></returns>
         public static string ReadNodeTextValue(XmlNode nodeXml, string xPath, System.IO.StringWriter strWr)
         {
@@ -403,8 +403,8 @@ namespace Milavik.Collecteur
         /// <summary>
         /// Renvoi le contenu de l'attribut d'un noeud dans un fichier Xml
         /// </summary>
-        /// <param _variableName="nodeXml">La balise dans laquel se trouve l'attribut</param>
-        /// <param _variableName="attrName">Le nom de l'attribut</param>
+        /// <param name="nodeXml">La balise dans laquel se trouve l'attribut</param>
+        /// <param name="attrName">Le nom de l'attribut</param>
         /// <returns>la valeur de l'attribut</returns>
         /// <exception cref="XmlDataToolsException"></exception>
         public static string ReadAttributeTextValue(string fileName, string xPath, string attrName, System.IO.StringWriter strWr)
@@ -490,9 +490,9 @@ namespace Milavik.Collecteur
         /// <summary>
         /// Instancie un objet en tenant compte des parametres d'erreur
         /// </summary>
-        /// <typeparam _variableName="T"></typeparam>
-        /// <param _variableName="classVideo"></param>
-        /// <param _variableName="className"></param>
+        /// <typeparam name="T"></typeparam>
+        /// <param name="assName"></param>
+        /// <param name="className"></param>
         /// <returns></returns>
         public static T CreateObject<T, I>(string assName, string className, System.IO.StringWriter strWr) where T : class
         {
