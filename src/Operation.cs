@@ -95,7 +95,7 @@ namespace Milavik.Collecteur
                     // mais uniquement de compactter les taches qui ont réussi.
                     if (execution1.SameAs(execution2))
                         if (execution1 is ExecutionString)
-                            if (((ExecutionString)execution1).CodeErreur == null && execution1.AReussi())
+                            if (execution1.CodeErreur == null && execution1.AReussi())
                             {
                                 execution1.Date = DateTime.Now;
                                 return;
