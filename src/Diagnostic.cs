@@ -268,9 +268,9 @@ namespace Milavik.Collecteur
 
             // Depth-first search that stops at the first failing node, checking this node before
             // its children.
-            foreach (Diagnostic result in m_Children)
+            foreach (Diagnostic child in m_Children)
             {
-                if (result.EnEchecRec(flags))
+                if (child.EnEchecRec(flags))
                     return true;
             }
             return false;
