@@ -208,7 +208,7 @@ namespace Milavik.Collecteur
             {
                 // Errors are never thrown to the caller. They go to strWr when one is given, and
                 // the method then returns false with doc set to null.
-                return LoadFile2(fileName, out doc);
+                return LoadFileOrThrow(fileName, out doc);
             }
             catch(Exception ex)
             {
@@ -220,7 +220,7 @@ namespace Milavik.Collecteur
             return false;
          }
 
-        private static bool LoadFile2(string fileName, out XmlDocument doc)
+        private static bool LoadFileOrThrow(string fileName, out XmlDocument doc)
         {
             doc = new XmlDocument();
             // A null resolver stops the loading of external DTDs and entities referenced by the
@@ -295,7 +295,7 @@ namespace Milavik.Collecteur
         {
             try
             {
-                return ReadNodeTextValue2(nodeXml, xPath, strWr);
+                return ReadNodeTextValueOrThrow(nodeXml, xPath, strWr);
             }
             catch (Exception ex)
             {
@@ -305,7 +305,7 @@ namespace Milavik.Collecteur
             return null;
         }
 
-        private static string ReadNodeTextValue2(XmlNode _nodeXml, string _xPath, System.IO.StringWriter strWr)
+        private static string ReadNodeTextValueOrThrow(XmlNode _nodeXml, string _xPath, System.IO.StringWriter strWr)
         {
             // This exception is thrown inside the try of ReadNodeTextValue, so callers never see
             // it; they get null instead.
