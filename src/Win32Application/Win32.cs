@@ -116,22 +116,18 @@ namespace Win32Application
 				{
 					Int32 int32_cbNeeded = 0;
 			
-					Int32 []int32_lpidProcess = new Int32 [1000];
+					Int32 []int32_lphModule = new Int32 [1000];
 					
 
 					// Entry 0 of the module list is the executable, which is the only module
 					// compared.
-					if (EnumProcessModules(iPHandle, int32_lpidProcess, 1000, ref int32_cbNeeded) )  
+					if (EnumProcessModules(iPHandle, int32_lphModule, 1000, ref int32_cbNeeded) )  
 					{
-						Encoding enc;
-						enc=Encoding.Latin1;
-
-						int MAX_MODULE_PATH=MAX_PATH;
-						byte [] bModuleInformation = new byte [MAX_MODULE_PATH];
-						Int32 int_retGetModuleFileNameExA = GetModuleFileNameExA(iPHandle,int32_lpidProcess[0], bModuleInformation,MAX_MODULE_PATH);
+						byte [] bModuleInformation = new byte [MAX_PATH];
+						Int32 int_retGetModuleFileNameExA = GetModuleFileNameExA(iPHandle,int32_lphModule[0], bModuleInformation,MAX_PATH);
 						// Only the bytes the call reports as written are decoded, so trailing
 						// zeros of the buffer never reach the name.
-						string strModuleInformation = enc.GetString(bModuleInformation, 0, int_retGetModuleFileNameExA);
+						string strModuleInformation = Encoding.Latin1.GetString(bModuleInformation, 0, int_retGetModuleFileNameExA);
 						
 						// Compares from just after the last backslash, so strProcess must be a
 						// bare file name such as "app.exe"; when no backslash exists the whole
@@ -170,25 +166,22 @@ namespace Win32Application
 			public void Do()
 			{	  
 				
-				bool bCallbackThreadReturned = EnumChildWindows(GetDesktopWindow(),new EnumFunc(EnumChildProc),0);
+				EnumChildWindows(GetDesktopWindow(),new EnumFunc(EnumChildProc),0);
 				
 			}
 		
 			private bool EnumChildProc(Int32 hWnd, Int32 lParam)
 			{	  
 				Int32 PID = 0;
-				Int32  nTID = GetWindowThreadProcessId(hWnd,ref PID);
+				GetWindowThreadProcessId(hWnd,ref PID);
 
 				if(PID == _ProcessId)
 				{
-					Encoding enc;
-					enc=Encoding.Latin1;
-
 					int MAX_CLASS_NAME=255;
 	
 					byte [] bWindowClassName = new byte [MAX_CLASS_NAME]; 
 					Int32 int_retGetClassName =GetClassName(hWnd,bWindowClassName,MAX_CLASS_NAME);
-					string strWindowClassName = enc.GetString(bWindowClassName, 0, int_retGetClassName);
+					string strWindowClassName = Encoding.Latin1.GetString(bWindowClassName, 0, int_retGetClassName);
 
 					// An empty class name accepts the first window of the process, whatever its
 					// class.
